@@ -71,8 +71,6 @@ namespace UnityEngine
             }
         }
 
-        public int childCount => _children.Count;
-
         public Transform GetChild(int index) => _children[index];
 
         public Transform FindChild(string name) => _children.Find(child => child.name == name);
