@@ -61,6 +61,12 @@ public class AudioListenerRecorder : MonoBehaviour
     /// </summary>
     private int _recordTime;
 
+    /// <summary>
+    /// Held while a sample block is written on the audio thread and while StopRecording switches
+    /// writing off, so that no block lands after the header is written or the stream is closed.
+    /// </summary>
+    private readonly object _writeLock = new object();
+
     void Start()
     {
         // Relies on the hierarchy: the first child of ShowPathPanel and of RecordButton must each
@@ -79,7 +85,9 @@ public class AudioListenerRecorder : MonoBehaviour
             {
                 StartRecording();
                 // Reset before the first UpdateRecordTime call, which shows 00:00 and keeps
-                // rescheduling itself because recOutput is already true.
+                // rescheduling itself because recOutput is already true. A call still pending from a
+                // recording stopped within the last second is dropped, so only one chain runs.
+                CancelInvoke("UpdateRecordTime");
                 _recordTime = 0;
                 UpdateRecordTime();
             }
@@ -166,9 +174,11 @@ filepath += "Drum Machine Beats/";
         // Guards against a second call, which would otherwise use a stream already set to null.
         if (recOutput)
         {
-            recOutput = false;
+            // Waits for a block being written on the audio thread to finish.
+            lock (_writeLock)
+                recOutput = false;
             // WriteHeader needs the final file length, so it runs only after writing has been
-            // switched off by the line above.
+            // switched off by the lock above.
             WriteHeader();
             SaveRecord();
             fileStream.Dispose();
@@ -225,7 +235,12 @@ filepath += "Drum Machine Beats/";
         {
 
             // need to convert to Int for WAV format and put into buffer array
-            ConvertAndWrite(data);
+            lock (_writeLock)
+            {
+                // StopRecording may have switched writing off while this thread waited.
+                if (recOutput)
+                    ConvertAndWrite(data);
+            }
         }
     }
 

@@ -40,4 +40,11 @@ public class CoroutineTest : MonoBehaviour
         nativeTimer.Enabled = false;
         nativeTimer = null;
     }
+
+    private void OnDestroy()
+    {
+        // A scene change destroys this object without quitting; the timer must not outlive it.
+        if (nativeTimer != null)
+            nativeTimer.Dispose();
+    }
 }

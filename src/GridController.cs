@@ -236,7 +236,10 @@ public class GridController : MonoBehaviour
 
             _changePresetButtons[0].interactable = true;
             for (int i = 0; i < _changeSampleOnRowButtons.Length / _changeSampleOnRowButtons.Rank; i++)
+            {
                 _changeSampleOnRowButtons[i, 0].interactable = true;
+                _changeSampleOnRowButtons[i, 1].interactable = _currentPreset < PRESET_NAMES.Length - 1;
+            }
         }
         else
         {
@@ -248,7 +251,10 @@ public class GridController : MonoBehaviour
             }
 
             for (int i = 0; i < _changeSampleOnRowButtons.Length / _changeSampleOnRowButtons.Rank; i++)
+            {
                 _changeSampleOnRowButtons[i, 1].interactable = true;
+                _changeSampleOnRowButtons[i, 0].interactable = _currentPreset > 0;
+            }
             _changePresetButtons[1].interactable = true;
         }
 

@@ -61,6 +61,18 @@ public class RuleTests : SceneTest
         Assert.False(Get<Button>("Presets/Prev").interactable);
         Assert.All(Enumerable.Range(0, 6), row => Assert.False(Get<Button>($"Rows/Row{row}/Prev").interactable));
         Assert.All(Enumerable.Range(0, 6), row => Assert.True(Get<Button>($"Rows/Row{row}/Next").interactable));
+
+        // A preset moves every row, so a bound that a row reached alone no longer holds.
+        Click("Presets/Next");
+        Click("Presets/Next");
+        Click("Rows/Row4/Prev");
+        Click("Rows/Row4/Prev");
+        Click("Presets/Prev");
+        Assert.True(Get<Button>("Rows/Row4/Prev").interactable);
+        for (int i = 0; i < 6; i++)
+            Click("Rows/Row4/Next");
+        Click("Presets/Next");
+        Assert.True(Get<Button>("Rows/Row4/Next").interactable);
     }
 
     [Fact]
