@@ -184,8 +184,6 @@ public class GridController : MonoBehaviour
 
     private void Play()
     {
-        bool b = true;
-
         for (int row = 0; row < ROWS; row++)
         {
             if (_gridCols[_step, row].isOn)
@@ -195,7 +193,7 @@ public class GridController : MonoBehaviour
             }
         }
 
-        _stepTime = ONE_MINUTE / _bpm * ((_swing_even == b) ? _swing : 1 / _swing) / STEPS_PER_BIT;
+        _stepTime = ONE_MINUTE / _bpm * (_swing_even ? _swing : 1 / _swing) / STEPS_PER_BIT;
         _swing_even = !_swing_even;
 
         if (_step < COLS - 1)
