@@ -60,17 +60,17 @@ public class SoundPlayer : MonoBehaviour
 
     public static void PlayRow(int row)
     {
-        bool flag = true;
+        bool allBusy = true;
         for (int i = 0; i < SOURCES_COUNT_ON_ROW; i++)
         {
             if (_sources[row, i].isPlaying != true)
             {
-                flag = false;
+                allBusy = false;
                 _sources[row, i].Play();
                 break;
             }
         }
-        if (flag)
+        if (allBusy)
             _sources[row, 0].Play();
     }
 
