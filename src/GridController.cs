@@ -227,13 +227,13 @@ public class GridController : MonoBehaviour
         {
             if (++_currentPreset == PRESET_NAMES.Length - 1)
             {
-                for (int i = 0; i < _changeSampleOnRowButtons.Length / _changeSampleOnRowButtons.Rank; i++)
+                for (int i = 0; i < ROWS; i++)
                     _changeSampleOnRowButtons[i, 1].interactable = false;
                 _changePresetButtons[1].interactable = false;
             }
 
             _changePresetButtons[0].interactable = true;
-            for (int i = 0; i < _changeSampleOnRowButtons.Length / _changeSampleOnRowButtons.Rank; i++)
+            for (int i = 0; i < ROWS; i++)
             {
                 _changeSampleOnRowButtons[i, 0].interactable = true;
                 _changeSampleOnRowButtons[i, 1].interactable = _currentPreset < PRESET_NAMES.Length - 1;
@@ -243,12 +243,12 @@ public class GridController : MonoBehaviour
         {
             if (--_currentPreset == 0)
             {
-                for (int i = 0; i < _changeSampleOnRowButtons.Length / _changeSampleOnRowButtons.Rank; i++)
+                for (int i = 0; i < ROWS; i++)
                     _changeSampleOnRowButtons[i, 0].interactable = false;
                 _changePresetButtons[0].interactable = false;
             }
 
-            for (int i = 0; i < _changeSampleOnRowButtons.Length / _changeSampleOnRowButtons.Rank; i++)
+            for (int i = 0; i < ROWS; i++)
             {
                 _changeSampleOnRowButtons[i, 1].interactable = true;
                 _changeSampleOnRowButtons[i, 0].interactable = _currentPreset > 0;
