@@ -156,14 +156,12 @@ filepath += "Drum Machine Beats/";
 
         // write zero bytes to filestream as palceholders for header until re-written at end of recording
 
-        byte emptyByte = new byte();
-
         // Reserves the 44 header bytes so that samples start at offset 44; WriteHeader later seeks
         // back over them.
         for (int i = 0; i < headerSize; i++)
         { //preparing the header
 
-            fileStream.WriteByte(emptyByte);
+            fileStream.WriteByte(0);
         }
     }
 
@@ -209,14 +207,13 @@ filepath += "Drum Machine Beats/";
             {
                 // SavedSampleNum counts registrations; GetInt yields 0 when the key is absent.
                 PlayerPrefs.SetInt("SavedSampleNum", PlayerPrefs.GetInt("SavedSampleNum") + 1);
-                string name = filename;
                 string path = Path.Combine(filepath, filename);
                 Debug.Log(path + ": ");
 
                 ShowPathPanel.SetActive(true);
                 _pathText.text = "Save path:\n" +  filepath;
                 _showPathAnimator.SetTrigger("Play");
-                PlayerPrefs.SetString("SavedSampleName_" + i, name);
+                PlayerPrefs.SetString("SavedSampleName_" + i, filename);
                 PlayerPrefs.SetString("SavedSamplePath_" + i, path);
                 
                 break;
@@ -258,7 +255,6 @@ filepath += "Drum Machine Beats/";
 
             intData[i]=(Int16)(Mathf.Clamp(dataSource[i],-0.95f,0.95f) * rescaleFactor);
             
-            byteArr = new Byte[2];
             byteArr = BitConverter.GetBytes(intData[i]);
             byteArr.CopyTo(bytesData, i * 2);
         }
