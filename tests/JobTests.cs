@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// One test for each job of shared/jobs.md, from the scene as the start builds it.
+/// One test for each job the scripts offer, from the scene as the start builds it.
 /// </summary>
 public class JobTests : SceneTest
 {
